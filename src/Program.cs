@@ -30,21 +30,30 @@ namespace TalviFen
             try
             {
                 resp = (HttpWebResponse)webreq.GetResponse();
-                cerdata = new byte[resp.ContentLength];
+                cerdata = new byte[resp.ContentLength < 0 ? 0 : resp.ContentLength];
                 Stream stream = resp.GetResponseStream();
                 int offset = 0;
-                while (offset < cerdata.Length)
+                while (offset < cerdata.Length || resp.ContentLength < 0)
                 {
+                    if (offset == cerdata.Length)
+                        Array.Resize(ref cerdata, offset + 4096);
                     int read = stream.Read(cerdata, offset, cerdata.Length - offset);
                     if (read == 0)
                         break;
                     offset += read;
                 }
+                if (resp.ContentLength < 0)
+                    Array.Resize(ref cerdata, offset);
             }
             catch (WebException e)
             {
                 MessageBox.Show("無法取得範例大學根憑證:" + e.Message, caption);
                 Application.Exit();
+            }
+            finally
+            {
+                if (resp != null)
+                    resp.Close();
             }
             return cerdata;
         }
@@ -57,6 +66,7 @@ namespace TalviFen
             if (ntuca.Count == 1)
             {
                 MessageBox.Show("您已安裝範例大學根憑證!", caption);
+                store.Close();
                 return;
             }
             store.Close();
